@@ -54,6 +54,7 @@ public class BiosLogCollectorPlugin : BaseCollectorPlugin
 
     public BiosLogCollectorPlugin(IAgent agent) : base(LogId)
     {
+        _agent = agent;
         _powerLock = new object();
         _progressLock = new object();
         _thermalLock = new object();
