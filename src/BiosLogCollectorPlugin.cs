@@ -72,13 +72,13 @@ public class BiosLogCollectorPlugin : BaseCollectorPlugin
             var cps = ((IPluginManagerExposer)_agent).PluginManager.FindPluginsByType<ICommonPlatformServices>(PluginResolution.AllReady).SingleOrDefault();
             if (cps == null)
             {
-                // Because Lazy caches an exception from its factory by default, a failure here is
-                // rethrown on every later access.
+                // PublicationOnly does not cache an exception from the factory, so a later access
+                // tries again once the CPS is ready.
                 throw new UnavailablePluginDependencyException("CollectData is not ready - the CPS cannot be resolved.");
             }
 
             return new BiosLogRetriever(_log, cps);
-        });
+        }, LazyThreadSafetyMode.PublicationOnly);
     }
 
     #region Collection Methods
@@ -104,6 +104,9 @@ public class BiosLogCollectorPlugin : BaseCollectorPlugin
         {
             var datatypeTimeKey = PowerBiosLogKeyName;
             var timeInfo = _dateTimePersistentStore.GetTimeInfo(datatypeTimeKey);
+            // The time is taken before the read, so an entry recorded during the read comes with the
+            // next collection.
+            var collectionTime = DateTime.UtcNow;
             // The stored time from the previous collection is passed in, so only entries recorded
             // since then are returned.
             var biosLogList = _retriever.Value.GetPowerData(timeInfo);
@@ -116,7 +119,7 @@ public class BiosLogCollectorPlugin : BaseCollectorPlugin
 
             // The time is saved only after the retriever returns a list, so a failed or null read
             // leaves the old time and the next call covers the same range again.
-            _dateTimePersistentStore.SetTimeInfo(datatypeTimeKey, DateTime.UtcNow);
+            _dateTimePersistentStore.SetTimeInfo(datatypeTimeKey, collectionTime);
             // Each entry's Data is cast to this datatype, so the retriever must fill it with a
             // PowerBiosLog or the cast throws.
             return [.. biosLogList.Select(a => new CollectionDatatypeItem<PowerBiosLog>((PowerBiosLog)a.Data, new ItemId(a.InstanceId), a.CollectionTime))];
@@ -140,6 +143,7 @@ public class BiosLogCollectorPlugin : BaseCollectorPlugin
         {
             var datatypeTimeKey = ProgressBiosLogKeyName;
             var timeInfo = _dateTimePersistentStore.GetTimeInfo(datatypeTimeKey);
+            var collectionTime = DateTime.UtcNow;
             var biosLogList = _retriever.Value.GetProgressData(timeInfo);
 
             if(biosLogList == null)
@@ -147,7 +151,7 @@ public class BiosLogCollectorPlugin : BaseCollectorPlugin
                 return [];
             }
 
-            _dateTimePersistentStore.SetTimeInfo(datatypeTimeKey, DateTime.UtcNow);
+            _dateTimePersistentStore.SetTimeInfo(datatypeTimeKey, collectionTime);
             return [.. biosLogList.Select(a => new CollectionDatatypeItem<ProgressBiosLog>((ProgressBiosLog)a.Data, new ItemId(a.InstanceId), a.CollectionTime))];
         }
     }
@@ -169,6 +173,7 @@ public class BiosLogCollectorPlugin : BaseCollectorPlugin
         {
             var datatypeTimeKey = ThermalBiosLogKeyName;
             var timeInfo = _dateTimePersistentStore.GetTimeInfo(datatypeTimeKey);
+            var collectionTime = DateTime.UtcNow;
             var biosLogList = _retriever.Value.GetThermalData(timeInfo);
 
             if(biosLogList == null)
@@ -176,7 +181,7 @@ public class BiosLogCollectorPlugin : BaseCollectorPlugin
                 return [];
             }
 
-            _dateTimePersistentStore.SetTimeInfo(datatypeTimeKey, DateTime.UtcNow);
+            _dateTimePersistentStore.SetTimeInfo(datatypeTimeKey, collectionTime);
             return [.. biosLogList.Select(a => new CollectionDatatypeItem<ThermalBiosLog>((ThermalBiosLog)a.Data, new ItemId(a.InstanceId), a.CollectionTime))];
         }
     }
@@ -198,6 +203,7 @@ public class BiosLogCollectorPlugin : BaseCollectorPlugin
         {
             var datatypeTimeKey = BiosLedBiosLogKeyName;
             var timeInfo = _dateTimePersistentStore.GetTimeInfo(datatypeTimeKey);
+            var collectionTime = DateTime.UtcNow;
             var biosLogList = _retriever.Value.GetBiosLedData(timeInfo);
 
             if(biosLogList == null)
@@ -205,7 +211,7 @@ public class BiosLogCollectorPlugin : BaseCollectorPlugin
                 return [];
             }
 
-            _dateTimePersistentStore.SetTimeInfo(datatypeTimeKey, DateTime.UtcNow);
+            _dateTimePersistentStore.SetTimeInfo(datatypeTimeKey, collectionTime);
             return [.. biosLogList.Select(a => new CollectionDatatypeItem<BiosLedBiosLog>((BiosLedBiosLog)a.Data, new ItemId(a.InstanceId), a.CollectionTime))];
         }
     }

@@ -19,15 +19,11 @@ public class BiosLogCollectorPluginTests
 {
     private static readonly byte[] Buffer = new PowerBiosLog { Code = 7, Message = "Battery low" }.ToByteArray();
 
-    // Creates the plug-in as the agent does, with the CPS stand-in ready where one is given.
+    // Creates the plug-in as the agent does, with the given CPS ready.
     private static BiosLogCollectorPlugin Load(ICommonPlatformServices cps)
     {
         var agent = new Agent();
-        if (cps != null)
-        {
-            agent.PluginManager.Plugins.Add(cps);
-        }
-
+        agent.PluginManager.Plugins.Add(cps);
         return new BiosLogCollectorPlugin(agent);
     }
 
@@ -38,6 +34,23 @@ public class BiosLogCollectorPluginTests
         Assert.NotNull(collection.GetCustomAttribute<Torritix.TechHub.Common.Attributes.CollectionMethodAttribute>());
         var items = collection.Invoke(plugin, BindingFlags.DoNotWrapExceptions, null, [new ItemId(itemId), CancellationToken.None], null);
         return ((IEnumerable)items).Cast<dynamic>().ToList();
+    }
+
+    // A CPS whose Bios records an entry while its log is read, after the log was taken.
+    private class RecordingCps(List<BiosLogEntry> entries, BiosLogEntry recordedDuringRead) : ICommonPlatformServices
+    {
+        public List<BiosLogEntry> GetBiosLog()
+        {
+            List<BiosLogEntry> log = [.. entries];
+            if (!entries.Contains(recordedDuringRead))
+            {
+                Thread.Sleep(1);
+                recordedDuringRead.Timestamp = DateTime.UtcNow;
+                entries.Add(recordedDuringRead);
+            }
+
+            return log;
+        }
     }
 
     private static BiosLogEntry Entry(BiosLogType type, string id, DateTime timestamp) =>
@@ -52,7 +65,7 @@ public class BiosLogCollectorPluginTests
     {
         var recorded = DateTime.UtcNow;
         var other = (BiosLogType)(((int)type + 1) % 4);
-        var cps = new CommonPlatformServicesStandIn { Entries = [Entry(type, "1", recorded), Entry(other, "2", recorded)] };
+        var cps = new RecordingCps([Entry(type, "1", recorded), Entry(other, "2", recorded)], Entry(type, "3", default));
 
         var item = Assert.Single(Collect(Load(cps), method));
         Assert.Equal("1", item.ItemId.ToString());
@@ -60,7 +73,6 @@ public class BiosLogCollectorPluginTests
         Assert.IsType(datatype, item.Data);
         Assert.Equal(Buffer, ((IMessage)item.Data).ToByteArray());
 
-        cps.Entries.Add(Entry(type, "3", DateTime.UtcNow.AddSeconds(1)));
         Assert.Equal("3", Assert.Single(Collect(Load(cps), method)).ItemId.ToString());
     }
 
@@ -72,11 +84,15 @@ public class BiosLogCollectorPluginTests
     }
 
     [Fact]
-    public void WithoutAReadyCpsEveryCollectionThrows()
+    public void UntilACpsIsReadyEveryCollectionThrows()
     {
-        var plugin = Load(null);
+        var agent = new Agent();
+        var plugin = new BiosLogCollectorPlugin(agent);
         Assert.Throws<UnavailablePluginDependencyException>(() => Collect(plugin, "CollectThermalData"));
         Assert.Throws<UnavailablePluginDependencyException>(() => Collect(plugin, "CollectThermalData"));
+
+        agent.PluginManager.Plugins.Add(new CommonPlatformServicesStandIn { Entries = [] });
+        Assert.Empty(Collect(plugin, "CollectThermalData"));
     }
 
     [Fact]
