@@ -17,7 +17,7 @@ using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Exceptions;
 
-[DtpPlugin("{41d4f258-af6a-46c4-ba13-3369a578ba28}", "Bios Log Collector Plugin", "Collect Bios log data")]
+[DtpPlugin(Id, Name, Description)]
 [PluginRequires(Id = "{e61d6670-ae2c-4219-b2e8-d7aca45a8efe}", Version = "1.0.0.0")]
 public class BiosLogCollectorPlugin : BaseCollectorPlugin
 {
