@@ -32,10 +32,10 @@ public class BiosLogCollectorPlugin : BaseCollectorPlugin
     /// Each datatype keeps its own stored time under its own key, so collecting one kind does not
     /// change the range returned for another.
     /// </summary>
-    private const string PowerBiosLogKeyName = "PowerBiosLogLastCollectingTime";
-    private const string ProgressBiosLogKeyName = "ProgressBiosLogLastCollectingTime";
-    private const string ThermalBiosLogKeyName = "ThermalBiosLogLastCollectingTime";
-    private const string BiosLedBiosLogKeyName = "BiosLedBiosLogLastCollectingTime";
+    private const string PowerBiosLogKeyName = "PowerBiosLog" + LastCollectingTimeKeyPostfix;
+    private const string ProgressBiosLogKeyName = "ProgressBiosLog" + LastCollectingTimeKeyPostfix;
+    private const string ThermalBiosLogKeyName = "ThermalBiosLog" + LastCollectingTimeKeyPostfix;
+    private const string BiosLedBiosLogKeyName = "BiosLedBiosLog" + LastCollectingTimeKeyPostfix;
 
     // Plugin Description
     private const string Description = "Collect Bios log data";
